@@ -1,0 +1,65 @@
+using System;
+using System.Web.Script.Serialization;
+
+using MigraDoc.DocumentObjectModel;
+using MigraDoc.DocumentObjectModel.Tables;
+using ExportToPDF;
+
+namespace DestinationPDF
+{
+    public class HTMLStruct
+    {
+        public string HTMLString;
+        public string FullPath;
+
+        public HTMLStruct()
+        {
+
+        }
+
+        public HTMLStruct(string fullPath)
+        {
+            this.FullPath = fullPath;
+        }
+
+        public HTMLStruct(string fullPath, string htmlString)
+        {
+            this.FullPath = fullPath;
+            this.HTMLString = htmlString;
+        }
+    }
+
+    public class HTMLText : IExportToPDF
+    {
+        public string Value;
+
+        public HTMLText()
+        {
+
+        }
+
+        public HTMLText(string value)
+        {
+            this.Value = value;
+        }
+
+        public void ExportToPDF(Document DocMigra, Table tableLayout, string widgetData)
+        {
+            try
+			{
+                var json = new JavaScriptSerializer();
+                HTMLText widget = (HTMLText)json.Deserialize<HTMLText>(widgetData);
+
+                MigraDoc.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
+                Cell newCell = new Cell();
+                MigraDoc.DocumentObjectModel.Paragraph paragraph = newCell.AddParagraph();
+                paragraph.AddFormattedText(widget.Value);
+                row.Cells.Add(newCell);
+			}
+			catch(Exception ex)
+			{
+				throw new Exception("Problems exporting to PDF the HTMLSText object.\r\nError: " + ex.Message);
+			}			
+        }
+    }
+}
