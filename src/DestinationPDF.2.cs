@@ -1,8 +1,8 @@
 using System;
 using System.Web.Script.Serialization;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 using ExportToPDF;
 
 namespace DestinationPDF
@@ -50,9 +50,9 @@ namespace DestinationPDF
                 var json = new JavaScriptSerializer();
                 HTMLText widget = (HTMLText)json.Deserialize<HTMLText>(widgetData);
 
-                MigraDoc.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
+                MigraDocCore.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
                 Cell newCell = new Cell();
-                MigraDoc.DocumentObjectModel.Paragraph paragraph = newCell.AddParagraph();
+                MigraDocCore.DocumentObjectModel.Paragraph paragraph = newCell.AddParagraph();
                 paragraph.AddFormattedText(widget.Value);
                 row.Cells.Add(newCell);
 			}

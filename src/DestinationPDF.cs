@@ -2,15 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Web.Script.Serialization;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.Rendering;
 using ExportToPDF;
 
-using PdfSharp;
-using PdfSharp.Pdf;
-using PdfSharp.Drawing;
+using PdfSharpCore;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 
 using System.IO;
 using System.Drawing;
@@ -160,7 +163,6 @@ namespace DestinationPDF
 
                     XGraphics gfx = XGraphics.FromPdfPage(PDFpage);
                     gfx.MUH = PdfFontEncoding.Unicode;
-                    gfx.MFEH = PdfFontEmbedding.Always;
 
                     docRenderer.RenderPage(gfx, pageNo + 1);
                 }
@@ -211,9 +213,10 @@ namespace DestinationPDF
                     throw new Exception("Problems getting the HTMLShot of the HTMLStruct object.\r\nError: " + ex.Message);
                 }
 
-                MigraDoc.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
+                MigraDocCore.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
                 Cell newCell = new Cell();
-                newCell.AddImage(image);
+                if (ImageSource.ImageSourceImpl == null) ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
+                newCell.AddImage(ImageSource.FromFile(image));
                 row.Cells.Add(newCell);
 
             }
