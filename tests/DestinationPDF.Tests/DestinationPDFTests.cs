@@ -31,13 +31,16 @@ namespace DestinationPDF.Tests
         [Fact]
         public void HTMLTextWidgetsBecomeAPdfWithAGeneratedName()
         {
-            var pdf = new DestinationPDF(Widgets("HTMLText", "DestinationPDF", "{\"Value\":\"Sales\"}",
-                                                 "HTMLText", "DestinationPDF", "{\"Value\":\"Costs\"}"));
+            var widgets = Widgets("HTMLText", "DestinationPDF", "{\"Value\":\"Sales\"}");
+            widgets.AddRange(Enumerable.Repeat(widgets[0], 80));
+            widgets.AddRange(Widgets("HTMLText", "DestinationPDF", "{\"Value\":\"Costs\"}"));
+            var pdf = new DestinationPDF(widgets);
 
             Assert.EndsWith(".pdf", pdf.GetFileName());
-            string text = Saved(pdf).GetPage(1).Text;
-            Assert.Contains("Sales", text);
-            Assert.Contains("Costs", text);
+            var saved = Saved(pdf);
+            Assert.True(saved.NumberOfPages > 1);
+            Assert.Contains("Sales", saved.GetPage(1).Text);
+            Assert.Contains("Costs", saved.GetPage(saved.NumberOfPages).Text);
         }
 
         [Fact]
@@ -62,6 +65,7 @@ namespace DestinationPDF.Tests
             IExporter exporter = new DestinationPDF();
 
             Assert.Null(exporter.DrawFile(parameters));
+            Assert.EndsWith(".pdf", exporter.GetFileName());
 
             Assert.Contains("Host", Saved(exporter).GetPage(1).Text);
             var stream = new MemoryStream();

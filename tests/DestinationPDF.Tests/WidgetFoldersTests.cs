@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using static DestinationPDF.Tests.DestinationPDFTests;
 
@@ -13,10 +14,14 @@ namespace DestinationPDF.Tests
         [Fact]
         public void AWidgetWithNoExporterIsPlacedAsTheHTMLShotImage()
         {
-            var widgets = Widgets("Chart", "Dashboard", "{\"HTMLString\":\"<b>Chart</b>\"}");
+            // Dashboard.Chart is no class; DestinationPDF.HTMLStruct is no IExportToPDF.
+            var widgets = Widgets("Chart", "Dashboard", "{\"HTMLString\":\"<b>Chart</b>\"}",
+                                  "HTMLStruct", "DestinationPDF", "{\"FullPath\":\"/sales.html\"}");
 
             AppDomain.CurrentDomain.SetData(".appPath", App);
-            Assert.Single(Saved(new DestinationPDF(widgets)).GetPage(1).GetImages());
+            Assert.Equal(2, Saved(new DestinationPDF(widgets)).GetPage(1).GetImages().Count());
+            var bad = Assert.Throws<Exception>(() => new DestinationPDF(Widgets("Chart", "Dashboard", "not json")));
+            Assert.Contains("Problems getting the HTMLShot", bad.Message);
 
             AppDomain.CurrentDomain.SetData(".appPath", Path.GetTempPath());
             var ex = Assert.Throws<Exception>(() => new DestinationPDF(widgets));
