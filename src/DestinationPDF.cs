@@ -107,6 +107,7 @@ namespace DestinationPDF
 
                 Document DocMigra = new Document();
                 Section sec = DocMigra.AddSection();
+                sec.PageSetup = DocMigra.DefaultPageSetup.Clone();
                 sec.PageSetup.TopMargin = (DocAttributes.MarginTop.HasValue) ? new Unit((double)DocAttributes.MarginTop.Value) : sec.PageSetup.TopMargin;
                 sec.PageSetup.LeftMargin = (DocAttributes.MarginLeft.HasValue) ? new Unit((double)DocAttributes.MarginLeft.Value) : sec.PageSetup.LeftMargin;
                 sec.PageSetup.BottomMargin = (DocAttributes.MarginBottom.HasValue) ? new Unit((double)DocAttributes.MarginBottom.Value) : sec.PageSetup.BottomMargin;
@@ -115,7 +116,7 @@ namespace DestinationPDF
                 var tableLayout = sec.AddTable();
 
                 var column = tableLayout.AddColumn();
-                column.Width = (Unit)(DocMigra.DefaultPageSetup.PageWidth - DocMigra.DefaultPageSetup.LeftMargin - DocMigra.DefaultPageSetup.RightMargin);
+                column.Width = (Unit)(sec.PageSetup.PageWidth - sec.PageSetup.LeftMargin - sec.PageSetup.RightMargin);
 
                 DocumentRenderer docRenderer = new DocumentRenderer(DocMigra);
 

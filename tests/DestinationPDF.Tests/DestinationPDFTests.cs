@@ -46,14 +46,18 @@ namespace DestinationPDF.Tests
         [Fact]
         public void AttributesKeepTheFileNameAndSetTheMargins()
         {
-            var attributes = new PDFDocumentAttributes { FileName = "report.pdf", MarginTop = 200, MarginLeft = 150 };
-            var pdf = new DestinationPDF(Widgets("HTMLText", "DestinationPDF", "{\"Value\":\"Margins\"}"), attributes);
+            var attributes = new PDFDocumentAttributes { FileName = "report.pdf", MarginTop = 200, MarginLeft = 150, MarginRight = 200 };
+            var text = string.Join(" ", Enumerable.Repeat("Margins", 30));
+            var pdf = new DestinationPDF(Widgets("HTMLText", "DestinationPDF", "{\"Value\":\"" + text + "\"}"), attributes);
 
             Assert.Equal("report.pdf", pdf.GetFileName());
             var page = Saved(pdf).GetPage(1);
             var first = page.Letters.First().BoundingBox;
             Assert.InRange(first.Left, 145, 160);
             Assert.InRange(page.Height - first.Top, 195, 215);
+            // The column spans the section's own margins: the text wraps before the right one.
+            Assert.InRange(page.Letters.Max(l => l.GlyphRectangle.Right), 300, page.Width - 200);
+            Assert.Equal(30, page.GetWords().Count(w => w.Text == "Margins"));
         }
 
         [Fact]
