@@ -240,7 +240,7 @@ namespace DestinationPDF
                     string FilePath = (string)parameters;
                     Doc.Save(FilePath);
                 }
-                catch
+                catch (InvalidCastException)
                 {
                     MemoryStream ms = new MemoryStream();
 
