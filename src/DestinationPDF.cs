@@ -67,7 +67,7 @@ namespace DestinationPDF
             try
             {
                 Doc = new PdfDocument();
-                DocAttributes.FileName = Regex.Match(Path.GetTempFileName(), @"(?!.*\\).*\.").Value + "pdf";
+                DocAttributes.FileName = Regex.Match(Path.GetTempFileName(), @"(?!.*[\\/]).*\.").Value + "pdf";
                 Widgets = widgetsList;
             }
             catch (Exception ex)
@@ -87,7 +87,7 @@ namespace DestinationPDF
             {
                 Doc = new PdfDocument();
                 DocAttributes = docAttribs;
-                DocAttributes.FileName = (DocAttributes.FileName != null) ? DocAttributes.FileName : Regex.Match(Path.GetTempFileName(), @"(?!.*\\).*\.").Value + "pdf";
+                DocAttributes.FileName = (DocAttributes.FileName != null) ? DocAttributes.FileName : Regex.Match(Path.GetTempFileName(), @"(?!.*[\\/]).*\.").Value + "pdf";
                 Widgets = widgetsList;
             }
             catch (Exception ex)

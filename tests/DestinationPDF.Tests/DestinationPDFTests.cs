@@ -37,6 +37,7 @@ namespace DestinationPDF.Tests
             var pdf = new DestinationPDF(widgets);
 
             Assert.EndsWith(".pdf", pdf.GetFileName());
+            Assert.Equal(Path.GetFileName(pdf.GetFileName()), pdf.GetFileName());
             var saved = Saved(pdf);
             Assert.True(saved.NumberOfPages > 1);
             Assert.Contains("Sales", saved.GetPage(1).Text);
