@@ -103,20 +103,18 @@ namespace DestinationPDF
         {
             try
             {
-                var json = new JavaScriptSerializer();
-
                 Document DocMigra = new Document();
                 Section sec = DocMigra.AddSection();
                 sec.PageSetup = DocMigra.DefaultPageSetup.Clone();
-                sec.PageSetup.TopMargin = (DocAttributes.MarginTop.HasValue) ? new Unit((double)DocAttributes.MarginTop.Value) : sec.PageSetup.TopMargin;
-                sec.PageSetup.LeftMargin = (DocAttributes.MarginLeft.HasValue) ? new Unit((double)DocAttributes.MarginLeft.Value) : sec.PageSetup.LeftMargin;
-                sec.PageSetup.BottomMargin = (DocAttributes.MarginBottom.HasValue) ? new Unit((double)DocAttributes.MarginBottom.Value) : sec.PageSetup.BottomMargin;
-                sec.PageSetup.RightMargin = (DocAttributes.MarginRight.HasValue) ? new Unit((double)DocAttributes.MarginRight.Value) : sec.PageSetup.RightMargin;
+                sec.PageSetup.TopMargin = (DocAttributes.MarginTop.HasValue) ? new Unit(DocAttributes.MarginTop.Value) : sec.PageSetup.TopMargin;
+                sec.PageSetup.LeftMargin = (DocAttributes.MarginLeft.HasValue) ? new Unit(DocAttributes.MarginLeft.Value) : sec.PageSetup.LeftMargin;
+                sec.PageSetup.BottomMargin = (DocAttributes.MarginBottom.HasValue) ? new Unit(DocAttributes.MarginBottom.Value) : sec.PageSetup.BottomMargin;
+                sec.PageSetup.RightMargin = (DocAttributes.MarginRight.HasValue) ? new Unit(DocAttributes.MarginRight.Value) : sec.PageSetup.RightMargin;
 
                 var tableLayout = sec.AddTable();
 
                 var column = tableLayout.AddColumn();
-                column.Width = (Unit)(sec.PageSetup.PageWidth - sec.PageSetup.LeftMargin - sec.PageSetup.RightMargin);
+                column.Width = sec.PageSetup.PageWidth - sec.PageSetup.LeftMargin - sec.PageSetup.RightMargin;
 
                 DocumentRenderer docRenderer = new DocumentRenderer(DocMigra);
 
@@ -204,7 +202,7 @@ namespace DestinationPDF
                 {
                     var widget = json.Deserialize<Dictionary<string, object>>(widgetData);
 
-                    Bitmap bmp = (Bitmap)(System.Drawing.Image)screenShoter.DrawFile(widget);
+                    Bitmap bmp = (Bitmap)screenShoter.DrawFile(widget);
                     image = Path.GetTempFileName().Replace("tmp", "png");
                     bmp.Save(image, System.Drawing.Imaging.ImageFormat.Png);
                     bmp.Dispose();

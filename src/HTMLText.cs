@@ -48,7 +48,7 @@ namespace DestinationPDF
             try
 			{
                 var json = new JavaScriptSerializer();
-                HTMLText widget = (HTMLText)json.Deserialize<HTMLText>(widgetData);
+                HTMLText widget = json.Deserialize<HTMLText>(widgetData);
 
                 MigraDocCore.DocumentObjectModel.Tables.Row row = tableLayout.AddRow();
                 Cell newCell = new Cell();
